@@ -39,7 +39,7 @@ namespace QuareNia
       /// </summary>
       public bool HandleGraphEvent()
       {
-         bool Restart = true;
+         bool Restart = false;
          EventCode Code;
          IntPtr Param1, Param2;
 
