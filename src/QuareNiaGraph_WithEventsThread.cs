@@ -46,8 +46,8 @@ namespace QuareNia
             m_WaitEventCompleted = new AutoResetEvent(false);
             m_WaitThread = new AutoResetEvent(false);
             // The caller's SynchronizationContext is captured here, on the calling thread, so
-            // restarts can later be posted back to it; if the caller has none this is null.
-            m_EventThread.Start(SynchronizationContext.Current);
+            // restarts can later be posted back to it; if it has none they go to the thread pool.
+            m_EventThread.Start(SynchronizationContext.Current ?? new SynchronizationContext());
 
             // Wait until the thread DoWork is running and alertable
             m_WaitThread.WaitOne();

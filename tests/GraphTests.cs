@@ -59,6 +59,11 @@ namespace QuareNia.Tests
          Restart(null);
          Assert.True(Context.m_Posted.TryTake(out Restart, 5000));
          CloseWithin(Graph);
+         // Opened with no context, the end of stream is still handled and the thread lives on
+         Graph = OpenOn(null);
+         Graph.RunGraph();
+         Thread.Sleep(1500);
+         CloseWithin(Graph);
       }
 
       [Fact]
