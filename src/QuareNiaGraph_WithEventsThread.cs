@@ -32,13 +32,13 @@ namespace QuareNia
          {
             // This is the event handle we will register with the
             // thread to have windows notify the thread when an event is ready
-            IntPtr m_NotificationRawHandle;
-            m_mediaEventEx.GetEventHandle(out m_NotificationRawHandle);
+            IntPtr NotificationRawHandle;
+            m_mediaEventEx.GetEventHandle(out NotificationRawHandle);
 
             // ownsHandle is false because the handle belongs to the graph's event interface, so
             // disposing this wrapper never closes it; it stays valid only while that interface
             // lives.
-            m_NotificationHandle = new SafeWaitHandle(m_NotificationRawHandle, false);
+            m_NotificationHandle = new SafeWaitHandle(NotificationRawHandle, false);
 
 
             // Create and start the thread that will wait for Windows notification
