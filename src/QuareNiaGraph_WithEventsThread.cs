@@ -87,14 +87,14 @@ namespace QuareNia
 
          // Controlling loop
          bool quit = false;
-         int hr;
+         int Signalled;
          while (!quit)
          {
             //  Wait for an object to become signalled
-            hr = WaitHandle.WaitAny(events, Timeout.Infinite, false);
+            Signalled = WaitHandle.WaitAny(events, Timeout.Infinite, false);
             // Index 0 is the graph handle; any other result, here only the end event at index 1,
             // ends the loop.
-            switch (hr)
+            switch (Signalled)
             {
                case 0:
                   //  Call to DirectShow event code
