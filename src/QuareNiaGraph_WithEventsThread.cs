@@ -49,7 +49,7 @@ namespace QuareNia
             // restarts can later be posted back to it; if it has none they go to the thread pool.
             m_EventThread.Start(SynchronizationContext.Current ?? new SynchronizationContext());
 
-            // Wait until the thread DoWork is running and alertable
+            // Wait until the thread WaitForEvent is running and alertable
             m_WaitThread.WaitOne();
          }
 
