@@ -1,9 +1,7 @@
 using System;
-using System.Linq;
 using DirectShowLib;
 using Microsoft.Win32.SafeHandles;
 using System.Threading;
-using System.Windows.Forms;
 
 namespace QuareNia
 {
